@@ -200,15 +200,15 @@ namespace Project.Practice.DB.Configuration
         /// Must match the section element name in the application's configuration file.
         /// </summary>
         public const string SectionName = "dbConfiguration";
-        private const string DBProvidersProviderProperty = "dbProviders";
+        private const string DBProvidersProperty = "dbProviders";
         private const string DefaultDBProviderProperty = "defaultDBProvider";
 
-        [ConfigurationProperty(DBProvidersProviderProperty, IsRequired = true)]
+        [ConfigurationProperty(DBProvidersProperty, IsRequired = true)]
         public NameTypeConfigurationElementCollection<DBData> DBProviders
         {
             get
             {
-                return (NameTypeConfigurationElementCollection<DBData>)this[DBProvidersProviderProperty];
+                return (NameTypeConfigurationElementCollection<DBData>)this[DBProvidersProperty];
             }
         }
 
