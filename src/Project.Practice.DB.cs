@@ -53,7 +53,7 @@ namespace Project.Practice.DB.Configuration
         {
             // The optional database value becomes the fourth constructor argument, which
             // DBProvider stores as m_DirectoryPath.
-            return (IDBProvider)new DBProvider(dbData.UserId, dbData.Password, dbData.Server, dbData.Database);
+            return new DBProvider(dbData.UserId, dbData.Password, dbData.Server, dbData.Database);
         }
 
         #endregion
@@ -114,9 +114,7 @@ namespace Project.Practice.DB
         /// </summary>
         bool IDBProvider.UploadFile(string filePath)
         {
-            bool result = true;
-           
-            return result;
+            return true;
         }
 
         #endregion
